@@ -5,7 +5,7 @@ using System.Linq;
 using System.Reflection;
 using System.Reflection.Emit;
 
-using Harmony;
+using HarmonyLib;
 using RimWorld;
 using UnityEngine;
 using Verse;
@@ -24,7 +24,7 @@ namespace SlayerWeaponBase
         /// </summary>
         static Pawn_MeleeVerbs_Patch()
         {
-            HarmonyInstance harmony = HarmonyInstance.Create("com.github.harmony.rimworld.mod.SlayerWeaponBase");
+            Harmony harmony = new Harmony("com.github.harmony.rimworld.mod.SlayerWeaponBase");
             harmony.PatchAll(Assembly.GetExecutingAssembly());
         }
 
@@ -47,7 +47,7 @@ namespace SlayerWeaponBase
         {
             // SlayerWeaponを確認
             bool is_SlayerWeapon = false;
-            Harmony.Traverse trav = Harmony.Traverse.Create(__instance);
+            Traverse trav = Traverse.Create(__instance);
             Pawn pawn = trav.Field("pawn").GetValue<Pawn>();
             if (pawn.equipment != null && pawn.equipment.Primary != null)
             {

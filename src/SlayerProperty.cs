@@ -4,7 +4,7 @@ using RimWorld;
 
 using SlayerWeaponBase;
 
-using Harmony;
+using HarmonyLib;
 
 namespace SlayerWeaponBase
 {
