@@ -25,7 +25,7 @@ namespace SlayerWeaponBase
                 return base.TryCastShotImpl();
             }
 
-            List<SlayerSpecialMove> specialMoves = slayerWeaponBase.ml_specialMoves;
+            List<SlayerSpecialMove> specialMoves = slayerWeaponBase.rg_specialMoves;
             SpecialMoveController.DoSpecialMove(this, SpecialMoveLocationRG.BEFORE_EVAL, specialMoves);
             // A target on another map cannot be shot.
             if (currentTarget.HasThing && currentTarget.Thing.Map != caster.Map)
