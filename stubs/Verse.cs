@@ -144,7 +144,6 @@ namespace Verse
         public static bool operator !=(IntVec3 a, IntVec3 b) { return !(a == b); }
         public override bool Equals(object obj) { return obj is IntVec3 && (IntVec3)obj == this; }
         public override int GetHashCode() { return HashCode.Combine(x, y, z); }
-        public override string ToString() { return string.Format("({0}, {1}, {2})", x, y, z); }
     }
 
     public struct LocalTargetInfo
@@ -202,7 +201,7 @@ namespace Verse
         public override string ToString() { return def == null ? GetType().Name : def.defName; }
     }
 
-    public class ThingComp { public ThingWithComps parent; }
+    public class ThingComp { }
 
     public class ThingWithComps : Thing
     {
