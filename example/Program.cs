@@ -88,9 +88,10 @@ static class Program
         MeleeCasts((SWB_Verb_MeleeAttack)MeleeVerb(plain, Equip(plain, sword), new SWB_Verb_MeleeAttack()), MakePawn("Raider 2", 0, 0, new IntVec3(21, 0, 10)), 24);
 
         Console.WriteLine("== Melee: RELOAD_ON_ENEMY_DOWN_ML when the target goes down");
-        Pawn weak = MakePawn("Weak raider", 0, 0, new IntVec3(11, 0, 11));
+        Pawn reloader = MakePawn("Reloader", 10, 0, new IntVec3(30, 0, 10), "Brawler");
+        Pawn weak = MakePawn("Weak raider", 0, 0, new IntVec3(31, 0, 10));
         weak.HitPoints = 20;
-        MeleeCasts(melee, weak, 3);
+        MeleeCasts((SWB_Verb_MeleeAttack)MeleeVerb(reloader, Equip(reloader, sword), new SWB_Verb_MeleeAttack()), weak, 2);
 
         Console.WriteLine("== Ranged: a careful shooter (Shooting 10, ratio 10, rg_addAttackNum 1, burst 3) at a human (Humanlike x1.25)");
         Pawn shooter = MakePawn("Shooter", 0, 10, new IntVec3(5, 0, 5));
