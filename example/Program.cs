@@ -102,7 +102,7 @@ static class Program
         Console.WriteLine("-- the shooter moves one cell, then RELOAD_ON_ENEMY_DOWN_RG when the target goes down");
         Pawn weakToo = MakePawn("Weak raider 2", 0, 0, new IntVec3(6, 0, 15));
         weakToo.HitPoints = 12;
-        RangedCasts(ranged, weakToo, 21);
+        RangedCasts(ranged, weakToo, 16);
     }
 
     static Pawn MakePawn(string name, int melee, int shooting, IntVec3 cell, string trait = null)

@@ -67,7 +67,7 @@ namespace SlayerWeaponBase
 
                 if (slayerWeaponBase.ml_traitAliases != null)
                 {
-                    SlayerWeaponBase.AddTraitInfoByAlias(traitInfos, slayerWeaponBase.ml_traitAliases.ToArray());
+                    SlayerWeaponBase.AddTraitInfoByAlias(ref traitInfos, slayerWeaponBase.ml_traitAliases.ToArray());
                 }
 
                 traits = new List<TraitSet>();
@@ -199,7 +199,7 @@ namespace SlayerWeaponBase
             // Tool power is changed in place for slayer bonuses and must be restored before
             // returning.
             backupPower = tool.power;
-            if (!isNormal && !object.Equals(null, target.def.race))
+            if (!isNormal)
             {
 
                 if (getHunt)
@@ -261,9 +261,9 @@ namespace SlayerWeaponBase
                     BattleLogEntry_MeleeCombat battleLogEntry_MeleeCombat = base.CreateCombatLog(RulePackDefOf.Combat_Hit);
                     goRaid = true;
                     ApplyMeleeDamageToTarget(currentTarget).InsertIntoLog(battleLogEntry_MeleeCombat);
-                    // Plants use the building hit sound; every other hit target uses the pawn hit
-                    // sound.
-                    if (target.def.category == ThingCategory.Plant)
+                    // Buildings use the building hit sound; every other hit target uses the pawn
+                    // hit sound.
+                    if (target.def.category == ThingCategory.Building)
                     {
                         soundDef = this.SoundHitBuilding();
                     }

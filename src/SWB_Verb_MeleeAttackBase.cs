@@ -223,10 +223,9 @@ namespace SlayerWeaponBase {
             // not just this one.
             foreach (ThingWithComps item in this.CasterPawn.equipment.AllEquipmentListForReading) {
                 if (item.def.defName == uniqueProperties.defName) {
-                    // Starts from the stored default, or 2.0 if none is stored, and keeps the
-                    // largest tool time. With tools at 1.5 and 2.6 and nothing stored, 2.6 is
-                    // recorded.
-                    float defaultCooldown = GetCooldownDefault();
+                    // Keeps the largest tool time. With tools at 1.5 and 2.6, 2.6 is recorded;
+                    // with a single tool at 1.5, 1.5.
+                    float defaultCooldown = 0f;
                     foreach (Tool tool in item.def.tools) {
                         defaultCooldown = Math.Max(defaultCooldown, tool.cooldownTime);
                         tool.cooldownTime = coolDown;

@@ -73,7 +73,7 @@ namespace SlayerWeaponBase
 
                 if (slayerWeaponBase.rg_traitAliases != null)
                 {
-                    SlayerWeaponBase.AddTraitInfoByAlias(traitInfos, slayerWeaponBase.rg_traitAliases.ToArray());
+                    SlayerWeaponBase.AddTraitInfoByAlias(ref traitInfos, slayerWeaponBase.rg_traitAliases.ToArray());
                 }
 
                 traits = new List<TraitSet>();
@@ -91,8 +91,6 @@ namespace SlayerWeaponBase
                 if (secondSkills == null)
                     secondSkills = new List<SecondarySkill>();
                 m_SecondarySkills = secondSkills;
-
-                SetCooldown(slayerWeaponBase, 0.1f);
 
                 m_Slayers = new System.Collections.Generic.Dictionary<string, float>();
                 List<SlayerProperty> slayerProps = slayerWeaponBase.rg_slayerProps;
@@ -118,10 +116,14 @@ namespace SlayerWeaponBase
                         casterDef.statBases[i].value = amount;
                     }
                 }
-                // The def burst is stored minus its first shot and then turned off, with warmup
-                // cleared, so extra shots come only from the slot counter. Example: a burst of 3
-                // stores 2, and a burst of 0 stores 0.
-                m_BurstShotCountDefault = System.Math.Max(0, verbProps.burstShotCount - 1);
+                // Recorded after the stat, so the tools' times stand in only without a cooldown stat.
+                SetCooldown(slayerWeaponBase, 0.1f);
+                // The def burst is stored minus its first shot, once per def, and then turned off,
+                // with warmup cleared, so extra shots come only from the slot counter. Example: a
+                // burst of 3 stores 2, and a burst of 0 stores 0.
+                if (!m_BurstShotCountDefaults.ContainsKey(slayerWeaponBase.defName))
+                    m_BurstShotCountDefaults[slayerWeaponBase.defName] = System.Math.Max(0, verbProps.burstShotCount - 1);
+                m_BurstShotCountDefault = m_BurstShotCountDefaults[slayerWeaponBase.defName];
                 verbProps.burstShotCount = 0;
                 verbProps.warmupTime = 0f;
                 m_InitConfigured = true;
@@ -228,7 +230,7 @@ namespace SlayerWeaponBase
             // Unlike melee, the bonus scales the projectile's damage, not the tool power, so
             // nothing has to be restored afterwards.
             power = 1f;
-            if (!isNormal && thing != null && !object.Equals(null, thing.def.race))
+            if (!isNormal && thing != null)
             {
                 if (flag2)
                 {
@@ -293,7 +295,7 @@ namespace SlayerWeaponBase
 
             // A cloned def keeps the damage scaling off the shared projectile def. Truncation
             // means a base damage of 10 with a 1.25 ratio gives 12.
-            ThingDef def = GetClonedProjectileDef(verbProps.defaultProjectile);
+            ThingDef def = GetClonedProjectileDef(projectile);
 
             def.projectile.damageAmountBase = (int)(def.projectile.damageAmountBase * power);
 
@@ -332,7 +334,7 @@ namespace SlayerWeaponBase
                 }
                 if (num3 > 0.5f)
                 {
-                    int num4 = GenRadial.NumCellsInRadius(verbProps.forcedMissRadius);
+                    int num4 = GenRadial.NumCellsInRadius(num3);
                     int num5 = Rand.Range(0, num4);
                     // Index 0 is the target cell itself, so only a nonzero index moves the shot
                     // off target.

@@ -22,6 +22,13 @@ namespace SlayerWeaponBase
 
         public int m_BurstShotCountDefault;
 
+        /// <summary>
+        /// The stored burst per def name: the def's verb is shared and its burst is 0 after the
+        /// first setup.
+        /// </summary>
+        [Unsaved]
+        public static Dictionary<string, int> m_BurstShotCountDefaults = new Dictionary<string, int>();
+
         public LocalTargetInfo CurrentTarget { get { return currentTarget; } }
 
         public int m_skillBonusRatio = 10;
@@ -588,9 +595,8 @@ namespace SlayerWeaponBase
                 // through to the normal hit checks instead of forcing a miss.
                 if (num2 > 0.5f)
                 {
-                    // The spread uses the full forcedMissRadius for the cell count even when
-                    // distance scaled num2 down; num2 only decides whether to scatter at all.
-                    int numCellsInRadius = GenRadial.NumCellsInRadius(verbProps.forcedMissRadius);
+                    // The spread uses the distance scaled radius num2 for the cell count.
+                    int numCellsInRadius = GenRadial.NumCellsInRadius(num2);
                     int num3 = Rand.Range(0, numCellsInRadius);
                     if (num3 > 0)
                     {

@@ -169,7 +169,7 @@ namespace SlayerWeaponBase
         /// エイリアス文字列から特性定義情報を追加します
         /// </summary>
         /// <param name="aliases">エイリアスリスト</param>
-        public static void AddTraitInfoByAlias(List<TraitInfo> traitInfos, params string[] aliases)
+        public static void AddTraitInfoByAlias(ref List<TraitInfo> traitInfos, params string[] aliases)
         {
             if (traitInfos == null)
             {

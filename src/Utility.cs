@@ -28,7 +28,7 @@ namespace SlayerWeaponBase
         {
             // The text floats from the cell one step further along x and z than the thing, on the
             // thing's map.
-            MoteMaker.ThrowText(new Vector3(thing.Position.x + 1, thing.Position.y, thing.Position.z + 1), thing.Map, args == null ? text : string.Format(text, args), Color.white, -1f);
+            MoteMaker.ThrowText(new Vector3(thing.Position.x + 1, thing.Position.y, thing.Position.z + 1), thing.Map, args.NullOrEmpty() ? text : string.Format(text, args), Color.white, -1f);
         }
 
         /// <summary>
@@ -36,7 +36,7 @@ namespace SlayerWeaponBase
         /// </summary>
         public static void ShowEmote(Thing thing, string text, params object[] args)
         {
-            MoteMaker.ThrowText(new Vector3(thing.Position.x + 1, thing.Position.y, thing.Position.z + 1), thing.Map, args == null ? text : string.Format(text, args), Color.white, -1f);
+            MoteMaker.ThrowText(new Vector3(thing.Position.x + 1, thing.Position.y, thing.Position.z + 1), thing.Map, args.NullOrEmpty() ? text : string.Format(text, args), Color.white, -1f);
         }
     }
 }

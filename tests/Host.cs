@@ -56,7 +56,7 @@ static class Host
         };
     }
 
-    /// <summary>Burst 3 and 1 + Shooting / 10 added shots for a brawler; the bash tool's 2 s give 20 slots.</summary>
+    /// <summary>Burst 3 and 1 + Shooting / 10 added shots for a brawler; the cooldown stat's 1.5 s give 15 slots.</summary>
     public static WeaponDef Rifle(string defName, params SlayerWeaponBase.SlayerSpecialMove[] moves)
     {
         return new WeaponDef

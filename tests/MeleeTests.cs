@@ -11,13 +11,21 @@ public class MeleeTests
     public void QualifyingWielderStrikesExtraTimesThenWaitsThroughTheRecordedCooldown()
     {
         WeaponDef def = Host.Sword("MeleeCycle");
-        def.tools[0].cooldownTime = 2.5f;
+        def.tools[0].cooldownTime = 1.5f;
         SWB_Verb_MeleeAttack verb = Host.Verb<SWB_Verb_MeleeAttack>(Host.Pawn(1, melee: 10, brawler: true), def);
 
-        // 1 + 1 + (10 + 3) / 5 strikes, then the 25 slots of the recorded 2.5 s, then a new cycle.
-        Assert.Equal(Host.Pattern((true, 4), (false, 25), (true, 1)), Host.Casts(verb, Host.Pawn(2), 30));
+        // 1 + 1 + (10 + 3) / 5 strikes, then the 15 slots of the recorded 1.5 s, then a new cycle.
+        Assert.Equal(Host.Pattern((true, 4), (false, 15), (true, 1)), Host.Casts(verb, Host.Pawn(2), 20));
         Assert.Equal(0.1f, def.tools[0].cooldownTime);
-        Assert.Equal(2.5f, SWB_Verb_MeleeAttackBase.m_CooldownDefaults["MeleeCycle"]);
+        Assert.Equal(1.5f, SWB_Verb_MeleeAttackBase.m_CooldownDefaults["MeleeCycle"]);
+    }
+
+    [Fact]
+    public void TraitAliasesFillANullTraitInfoList()
+    {
+        List<TraitInfo> traitInfos = null;
+        WeaponDef.AddTraitInfoByAlias(ref traitInfos, "brawler", "noSuchAlias");
+        Assert.Equal("Brawler", Assert.Single(traitInfos).traitDefName);
     }
 
     [Theory]
