@@ -96,7 +96,7 @@ namespace SlayerWeaponBase
 
                 Utility.AddDebug("ここまで大丈夫だよ！！＠２");
 
-                m_Slayers = new System.Collections.Generic.Dictionary<string, float>();
+                m_Slayers = new Dictionary<string, float>();
                 List<SlayerProperty> slayerProps = slayerWeaponBase.ml_slayerProps;
                 if (slayerProps != null)
                 {

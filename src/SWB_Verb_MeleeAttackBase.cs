@@ -112,7 +112,7 @@ namespace SlayerWeaponBase {
                 if (this.ownerEquipment == null) {
                     return false;
                 } else {
-                    String key = this.ownerEquipment.def.defName as String;
+                    String key = this.ownerEquipment.def.defName;
                     if (!(this._InitConfigured.ContainsKey(key))) {
                         this._InitConfigured[key] = false;
                     }
@@ -123,7 +123,7 @@ namespace SlayerWeaponBase {
             set {
                 if (this.ownerEquipment == null) {
                 } else {
-                    String key = this.ownerEquipment.def.defName as String;
+                    String key = this.ownerEquipment.def.defName;
                     this._InitConfigured[key] = value;
                 }
             }
@@ -151,7 +151,7 @@ namespace SlayerWeaponBase {
                 if (this.ownerEquipment == null) {
                     return null;
                 } else {
-                    String key = this.ownerEquipment.def.defName as String;
+                    String key = this.ownerEquipment.def.defName;
                     if (!(this._Slayers.ContainsKey(key))) {
                         this._Slayers[key] = new Dictionary<string, float>();
                     }
@@ -161,7 +161,7 @@ namespace SlayerWeaponBase {
             set {
                 if (this.ownerEquipment == null) {
                 } else {
-                    String key = this.ownerEquipment.def.defName as String;
+                    String key = this.ownerEquipment.def.defName;
                     this._Slayers[key] = value;
                 }
             }
@@ -176,7 +176,7 @@ namespace SlayerWeaponBase {
                 if (this.ownerEquipment == null) {
                     return null;
                 } else {
-                    String key = this.ownerEquipment.def.defName as String;
+                    String key = this.ownerEquipment.def.defName;
                     if (!(this._Traits.ContainsKey(key))) {
                         this._Traits[key] = new List<TraitSet>();
                     }
@@ -186,7 +186,7 @@ namespace SlayerWeaponBase {
             set {
                 if (this.ownerEquipment == null) {
                 } else {
-                    String key = this.ownerEquipment.def.defName as String;
+                    String key = this.ownerEquipment.def.defName;
                     this._Traits[key] = value;
                 }
             }
@@ -200,7 +200,7 @@ namespace SlayerWeaponBase {
                 if (this.ownerEquipment == null) {
                     return null;
                 } else {
-                    String key = this.ownerEquipment.def.defName as String;
+                    String key = this.ownerEquipment.def.defName;
                     if (!(this._SecondarySkills.ContainsKey(key))) {
                         this._SecondarySkills[key] = new List<SecondarySkill>();
                     }
@@ -210,7 +210,7 @@ namespace SlayerWeaponBase {
             set {
                 if (this.ownerEquipment == null) {
                 } else {
-                    String key = this.ownerEquipment.def.defName as String;
+                    String key = this.ownerEquipment.def.defName;
                     this._SecondarySkills[key] = value;
                 }
             }

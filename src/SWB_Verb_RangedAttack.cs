@@ -14,8 +14,8 @@ namespace SlayerWeaponBase
     {
         protected override bool TryCastShotImpl()
         {
-            Pawn casterPawn0 = base.CasterPawn;
-            if (casterPawn0.equipment.Primary == null)
+            Pawn casterPawn = base.CasterPawn;
+            if (casterPawn.equipment.Primary == null)
                 return false;
             SlayerWeaponBase slayerWeaponBase = this.ownerEquipment.def as SlayerWeaponBase;
 
@@ -48,7 +48,6 @@ namespace SlayerWeaponBase
                 return false;
             }
 
-            Pawn casterPawn = base.CasterPawn;
             if (casterPawn.equipment.Primary == null)
                 return false;
 
@@ -92,7 +91,7 @@ namespace SlayerWeaponBase
                     secondSkills = new List<SecondarySkill>();
                 m_SecondarySkills = secondSkills;
 
-                m_Slayers = new System.Collections.Generic.Dictionary<string, float>();
+                m_Slayers = new Dictionary<string, float>();
                 List<SlayerProperty> slayerProps = slayerWeaponBase.rg_slayerProps;
                 if (slayerProps != null)
                 {
@@ -111,9 +110,8 @@ namespace SlayerWeaponBase
                 {
                     if (casterDef.statBases[i].stat.defName == PROP_BASE_RGW_COOLDOWN)
                     {
-                        float amount = 0.1f;
                         SetCooldownDefault(casterDef.statBases[i].value);
-                        casterDef.statBases[i].value = amount;
+                        casterDef.statBases[i].value = 0.1f;
                     }
                 }
                 // Recorded after the stat, so the tools' times stand in only without a cooldown stat.
