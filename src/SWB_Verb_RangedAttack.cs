@@ -42,8 +42,8 @@ namespace SlayerWeaponBase
             ShootLine shootLine;
             // Without line of sight the shot stops only when the verb is set to end bursts then;
             // otherwise it fires along the line found.
-            bool flag = base.TryFindShootLineFromTo(caster.Position, currentTarget, out shootLine);
-            if (verbProps.stopBurstWithoutLos && !flag)
+            bool hasLineOfSight = base.TryFindShootLineFromTo(caster.Position, currentTarget, out shootLine);
+            if (verbProps.stopBurstWithoutLos && !hasLineOfSight)
             {
                 return false;
             }
@@ -57,7 +57,7 @@ namespace SlayerWeaponBase
             bool isNormal = false;
             List<TraitSet> traits = null;
             List<SecondarySkill> secondSkills = null;
-            Thing thing; int num; float power, cooldown; bool flag2;
+            Thing thing; int skillBonusNum; float power, cooldown; bool getHunt;
 
             if (m_InitConfigured)
             {
@@ -157,15 +157,15 @@ namespace SlayerWeaponBase
 
             Utility.AddDebug("ここまで大丈夫だよ！！＠１");
 
-            num = 0;
+            skillBonusNum = 0;
             // Unlike melee, the skill bonus is worked out for normal wielders too, but the next
             // step discards it for them.
             if (m_skillBonusRatio >= 1 && m_skillBonusRatio <= 20)
             {
-                SkillRecord meleeSkillLevel = casterPawn.skills.GetSkill(SkillDefOf.Shooting);
-                if (meleeSkillLevel != null)
+                SkillRecord shootingSkillLevel = casterPawn.skills.GetSkill(SkillDefOf.Shooting);
+                if (shootingSkillLevel != null)
                 {
-                    int rawSkillLevel = meleeSkillLevel.Level;
+                    int rawSkillLevel = shootingSkillLevel.Level;
 
                     foreach (SecondarySkill secondarySkill in secondSkills)
                     {
@@ -175,13 +175,13 @@ namespace SlayerWeaponBase
                         rawSkillLevel += (int)(skillRecord.Level * secondarySkill.ratio);
                     }
 
-                    num += rawSkillLevel / m_skillBonusRatio;
+                    skillBonusNum += rawSkillLevel / m_skillBonusRatio;
                 }
             }
 
             // Extra shots are the def's added count, the skill bonus and the stored burst. Normal
             // wielders get none here, but the slot total below still keeps their burst.
-            m_AddAttackNum = isNormal ? 0 : slayerWeaponBase.rg_addAttackNum + num + m_BurstShotCountDefault;
+            m_AddAttackNum = isNormal ? 0 : slayerWeaponBase.rg_addAttackNum + skillBonusNum + m_BurstShotCountDefault;
 
             Utility.AddDebug("ここまで大丈夫だよ！！＠２");
 
@@ -189,11 +189,11 @@ namespace SlayerWeaponBase
             // Example: a 1.5 cooldown with a stored burst of 2 gives 15 + 2 = 17 slots for a
             // normal wielder.
             int baseNum = (int)(cooldown / 0.1f);
-            int deffNum = baseNum + m_BurstShotCountDefault;
+            int attackCountMax = baseNum + m_BurstShotCountDefault;
             if (!isNormal)
-                deffNum = baseNum + m_AddAttackNum;
+                attackCountMax = baseNum + m_AddAttackNum;
 
-            m_AttackCountMax = deffNum;
+            m_AttackCountMax = attackCountMax;
             m_AddAttackNum++;
 
             CasterPos currentPos = m_PrevPos;
@@ -223,14 +223,14 @@ namespace SlayerWeaponBase
                 m_AttackCount = m_AttackCountMax;
                 return false;
             }
-            flag2 = !isNormal && thing != null && m_Slayers.ContainsKey(thing.def.defName);
+            getHunt = !isNormal && thing != null && m_Slayers.ContainsKey(thing.def.defName);
 
             // Unlike melee, the bonus scales the projectile's damage, not the tool power, so
             // nothing has to be restored afterwards.
             power = 1f;
             if (!isNormal && thing != null)
             {
-                if (flag2)
+                if (getHunt)
                 {
                     power *= m_Slayers[thing.def.defName];
                 }
@@ -240,22 +240,22 @@ namespace SlayerWeaponBase
                     if (m_Slayers.ContainsKey(RACE_HUMANLIKE) && thing.def.race.Humanlike)
                     {
                         power *= m_Slayers[RACE_HUMANLIKE];
-                        flag2 = true;
+                        getHunt = true;
                     }
                     if (m_Slayers.ContainsKey(RACE_ANIMAL) && thing.def.race.Animal)
                     {
                         power *= m_Slayers[RACE_ANIMAL];
-                        flag2 = true;
+                        getHunt = true;
                     }
                     if (m_Slayers.ContainsKey(RACE_MECHANOID) && thing.def.race.IsMechanoid)
                     {
                         power *= m_Slayers[RACE_MECHANOID];
-                        flag2 = true;
+                        getHunt = true;
                     }
                     if (m_Slayers.ContainsKey(RACE_INSECTOID) && thing.def.race.FleshType == FleshTypeDefOf.Insectoid)
                     {
                         power *= m_Slayers[RACE_INSECTOID];
-                        flag2 = true;
+                        getHunt = true;
                     }
                 }
             }
@@ -279,14 +279,14 @@ namespace SlayerWeaponBase
                     comp.Notify_ProjectileLaunched();
                 }
             }
-            Thing manningPawn = caster;
+            Thing launcher = caster;
             Thing equipmentSource = ownerEquipment;
             CompMannable compMannable = caster.TryGetComp<CompMannable>();
             // On a manned turret, the manning pawn is credited as launcher and the turret as the
             // equipment.
             if (compMannable != null && compMannable.ManningPawn != null)
             {
-                manningPawn = compMannable.ManningPawn;
+                launcher = compMannable.ManningPawn;
                 equipmentSource = caster;
             }
             Vector3 drawPos = caster.DrawPos;
@@ -297,62 +297,62 @@ namespace SlayerWeaponBase
 
             def.projectile.damageAmountBase = (int)(def.projectile.damageAmountBase * power);
 
-            Projectile projectile2 = (Projectile)GenSpawn.Spawn(def, shootLine.Source, caster.Map);
+            Projectile spawnedProjectile = (Projectile)GenSpawn.Spawn(def, shootLine.Source, caster.Map);
 
             SpecialMoveController.DoSpecialMove(this, SpecialMoveLocationRG.BEFORE_DAM, specialMoves);
 
-            projectile2.FreeIntercept = canFreeInterceptNow && !projectile2.def.projectile.flyOverhead;
+            spawnedProjectile.FreeIntercept = canFreeInterceptNow && !spawnedProjectile.def.projectile.flyOverhead;
             if (verbProps.forcedMissRadius > 0.5f)
             {
                 // Squared distance in cells: under 3 cells there is no forced miss, under 5 it is
                 // half the radius, under 7 it is 0.8 of it, and beyond that the full radius.
-                float num2 = (currentTarget.Cell - caster.Position).LengthHorizontalSquared;
-                float num3;
-                if (num2 < 9f)
+                float distanceSquared = (currentTarget.Cell - caster.Position).LengthHorizontalSquared;
+                float missRadius;
+                if (distanceSquared < 9f)
                 {
-                    num3 = 0f;
+                    missRadius = 0f;
                 }
                 else
                 {
-                    if (num2 < 25f)
+                    if (distanceSquared < 25f)
                     {
-                        num3 = verbProps.forcedMissRadius * 0.5f;
+                        missRadius = verbProps.forcedMissRadius * 0.5f;
                     }
                     else
                     {
-                        if (num2 < 49f)
+                        if (distanceSquared < 49f)
                         {
-                            num3 = verbProps.forcedMissRadius * 0.8f;
+                            missRadius = verbProps.forcedMissRadius * 0.8f;
                         }
                         else
                         {
-                            num3 = verbProps.forcedMissRadius * 1f;
+                            missRadius = verbProps.forcedMissRadius * 1f;
                         }
                     }
                 }
-                if (num3 > 0.5f)
+                if (missRadius > 0.5f)
                 {
-                    int num4 = GenRadial.NumCellsInRadius(num3);
-                    int num5 = Rand.Range(0, num4);
+                    int numCellsInRadius = GenRadial.NumCellsInRadius(missRadius);
+                    int radialIndex = Rand.Range(0, numCellsInRadius);
                     // Index 0 is the target cell itself, so only a nonzero index moves the shot
                     // off target.
-                    if (num5 > 0)
+                    if (radialIndex > 0)
                     {
                         if (DebugViewSettings.drawShooting)
                         {
                             MoteMaker.ThrowText(caster.DrawPos, caster.Map, "ToForRad", -1f);
                         }
-                        IntVec3 intVec = currentTarget.Cell + GenRadial.RadialPattern[num5];
+                        IntVec3 missCell = currentTarget.Cell + GenRadial.RadialPattern[radialIndex];
 
                         if (currentTarget.HasThing)
                         {
-                            projectile2.ThingToNeverIntercept = currentTarget.Thing;
+                            spawnedProjectile.ThingToNeverIntercept = currentTarget.Thing;
                         }
-                        if (!projectile2.def.projectile.flyOverhead)
+                        if (!spawnedProjectile.def.projectile.flyOverhead)
                         {
-                            projectile2.InterceptWalls = true;
+                            spawnedProjectile.InterceptWalls = true;
                         }
-                        projectile2.Launch(manningPawn, drawPos, intVec, equipmentSource, currentTarget.Thing);
+                        spawnedProjectile.Launch(launcher, drawPos, missCell, equipmentSource, currentTarget.Thing);
                         SpecialMoveController.DoSpecialMove(this, SpecialMoveLocationRG.BEFORE_END, specialMoves);
                         return true;
                     }
@@ -368,13 +368,13 @@ namespace SlayerWeaponBase
                 shootLine.ChangeDestToMissWild();
                 if (currentTarget.HasThing)
                 {
-                    projectile2.ThingToNeverIntercept = currentTarget.Thing;
+                    spawnedProjectile.ThingToNeverIntercept = currentTarget.Thing;
                 }
-                if (!projectile2.def.projectile.flyOverhead)
+                if (!spawnedProjectile.def.projectile.flyOverhead)
                 {
-                    projectile2.InterceptWalls = true;
+                    spawnedProjectile.InterceptWalls = true;
                 }
-                projectile2.Launch(manningPawn, drawPos, shootLine.Dest, equipmentSource, currentTarget.Thing);
+                spawnedProjectile.Launch(launcher, drawPos, shootLine.Dest, equipmentSource, currentTarget.Thing);
 
                 SpecialMoveController.DoSpecialMove(this, SpecialMoveLocationRG.BEFORE_END, specialMoves);
                 return true;
@@ -391,11 +391,11 @@ namespace SlayerWeaponBase
                 if (currentTarget.Thing != null && currentTarget.Thing.def.category == ThingCategory.Pawn)
                 {
                     Thing randomCoverToMissInto = shotReport.GetRandomCoverToMissInto();
-                    if (!projectile2.def.projectile.flyOverhead)
+                    if (!spawnedProjectile.def.projectile.flyOverhead)
                     {
-                        projectile2.InterceptWalls = true;
+                        spawnedProjectile.InterceptWalls = true;
                     }
-                    projectile2.Launch(manningPawn, drawPos, randomCoverToMissInto, equipmentSource, currentTarget.Thing);
+                    spawnedProjectile.Launch(launcher, drawPos, randomCoverToMissInto, equipmentSource, currentTarget.Thing);
                     SpecialMoveController.DoSpecialMove(this, SpecialMoveLocationRG.BEFORE_END, specialMoves);
                     return true;
                 }
@@ -404,18 +404,18 @@ namespace SlayerWeaponBase
             {
                 MoteMaker.ThrowText(caster.DrawPos, caster.Map, "ToHit", -1f);
             }
-            if (!projectile2.def.projectile.flyOverhead)
+            if (!spawnedProjectile.def.projectile.flyOverhead)
             {
                 // A non-overhead shot at a thing that is not full fillage does not stop at walls.
-                projectile2.InterceptWalls = (!currentTarget.HasThing || currentTarget.Thing.def.Fillage == FillCategory.Full);
+                spawnedProjectile.InterceptWalls = (!currentTarget.HasThing || currentTarget.Thing.def.Fillage == FillCategory.Full);
             }
             if (currentTarget.Thing != null)
             {
-                projectile2.Launch(manningPawn, drawPos, currentTarget, equipmentSource, currentTarget.Thing);
+                spawnedProjectile.Launch(launcher, drawPos, currentTarget, equipmentSource, currentTarget.Thing);
             }
             else
             {
-                projectile2.Launch(manningPawn, drawPos, shootLine.Dest, equipmentSource, currentTarget.Thing);
+                spawnedProjectile.Launch(launcher, drawPos, shootLine.Dest, equipmentSource, currentTarget.Thing);
             }
             SpecialMoveController.DoSpecialMove(this, SpecialMoveLocationRG.BEFORE_END, specialMoves);
             return true;

@@ -428,9 +428,9 @@ namespace SlayerWeaponBase
         /// </summary>
         protected bool IsTargetImmobile(LocalTargetInfo target)
         {
-            Thing TargetThing = target.Thing;
-            Pawn pawn = TargetThing as Pawn;
-            return TargetThing.def.category != ThingCategory.Pawn || pawn.Downed || pawn.GetPosture() != PawnPosture.Standing;
+            Thing thing = target.Thing;
+            Pawn pawn = thing as Pawn;
+            return thing.def.category != ThingCategory.Pawn || pawn.Downed || pawn.GetPosture() != PawnPosture.Standing;
         }
 
         /// <summary>
@@ -458,14 +458,14 @@ namespace SlayerWeaponBase
         /// </summary>
         protected float GetCooldownDefault()
         {
-            var currentCooldown = 2.0f;
+            var defaultCooldown = 2.0f;
 
             var def = ownerEquipment.def;
             if (m_CooldownDefaults.ContainsKey(def.defName))
             {
-                currentCooldown = m_CooldownDefaults[def.defName];
+                defaultCooldown = m_CooldownDefaults[def.defName];
             }
-            return currentCooldown;
+            return defaultCooldown;
         }
 
         protected void ResetCount()
@@ -485,18 +485,18 @@ namespace SlayerWeaponBase
             {
                 if (thingWithComps.def.defName == uniqueProperties.defName)
                 {
-                    var currentCooldown = GetCooldownDefault();
+                    var defaultCooldown = GetCooldownDefault();
 
                     foreach (Tool tool in thingWithComps.def.tools)
                     {
                         // Read before the overwrite on the next line, so the recorded default
                         // reflects the value in place before this call.
-                        currentCooldown = Math.Max(currentCooldown, tool.cooldownTime);
+                        defaultCooldown = Math.Max(defaultCooldown, tool.cooldownTime);
                         tool.cooldownTime = coolDown;
                     }
                     // Has effect only the first time for a def, because SetCooldownDefault never
                     // replaces an existing entry.
-                    SetCooldownDefault(currentCooldown);
+                    SetCooldownDefault(defaultCooldown);
                 }
             }
         }
@@ -538,8 +538,8 @@ namespace SlayerWeaponBase
             ShootLine resultingLine;
             // Without line of sight the shot still goes ahead unless stopBurstWithoutLos is set;
             // resultingLine is then used as the fallback source and destination.
-            bool flag = TryFindShootLineFromTo(caster.Position, currentTarget, out resultingLine);
-            if (verbProps.stopBurstWithoutLos && !flag)
+            bool hasLineOfSight = TryFindShootLineFromTo(caster.Position, currentTarget, out resultingLine);
+            if (verbProps.stopBurstWithoutLos && !hasLineOfSight)
             {
                 return false;
             }
@@ -555,67 +555,67 @@ namespace SlayerWeaponBase
             }
             // For manned turrets the manning pawn is the launcher and the turret counts as the
             // equipment, so kills and damage credit the operator.
-            Thing manningPawn = caster;
+            Thing launcher = caster;
             Thing equipment = ownerEquipment;
             CompMannable compMannable = caster.TryGetComp<CompMannable>();
             if (compMannable != null && compMannable.ManningPawn != null)
             {
-                manningPawn = compMannable.ManningPawn;
+                launcher = compMannable.ManningPawn;
                 equipment = caster;
             }
             Vector3 drawPos = caster.DrawPos;
-            Projectile projectile2 = (Projectile)GenSpawn.Spawn(projectile, resultingLine.Source, caster.Map);
+            Projectile spawnedProjectile = (Projectile)GenSpawn.Spawn(projectile, resultingLine.Source, caster.Map);
             // Free intercept applies only to projectiles that travel low; overhead projectiles
             // skip cover on the way.
-            projectile2.FreeIntercept = (canFreeInterceptNow && !projectile2.def.projectile.flyOverhead);
+            spawnedProjectile.FreeIntercept = (canFreeInterceptNow && !spawnedProjectile.def.projectile.flyOverhead);
             if (verbProps.forcedMissRadius > 0.5f)
             {
                 // Squared distance in cells, so thresholds 9, 25 and 49 mean 3, 5 and 7 cells.
                 // Example: with forcedMissRadius 3 a target 4 cells away (16) gets a radius of
                 // 1.5.
-                float num = (currentTarget.Cell - caster.Position).LengthHorizontalSquared;
-                float num2;
-                if (num < 9f)
+                float distanceSquared = (currentTarget.Cell - caster.Position).LengthHorizontalSquared;
+                float missRadius;
+                if (distanceSquared < 9f)
                 {
-                    num2 = 0f;
+                    missRadius = 0f;
                 }
-                else if (num < 25f)
+                else if (distanceSquared < 25f)
                 {
-                    num2 = verbProps.forcedMissRadius * 0.5f;
+                    missRadius = verbProps.forcedMissRadius * 0.5f;
                 }
-                else if (num < 49f)
+                else if (distanceSquared < 49f)
                 {
-                    num2 = verbProps.forcedMissRadius * 0.8f;
+                    missRadius = verbProps.forcedMissRadius * 0.8f;
                 }
                 else
                 {
-                    num2 = verbProps.forcedMissRadius * 1f;
+                    missRadius = verbProps.forcedMissRadius * 1f;
                 }
                 // Index 0 in the radial pattern is the target cell itself, so drawing 0 falls
                 // through to the normal hit checks instead of forcing a miss.
-                if (num2 > 0.5f)
+                if (missRadius > 0.5f)
                 {
-                    // The spread uses the distance scaled radius num2 for the cell count.
-                    int numCellsInRadius = GenRadial.NumCellsInRadius(num2);
-                    int num3 = Rand.Range(0, numCellsInRadius);
-                    if (num3 > 0)
+                    // The spread uses the distance scaled missRadius for the cell count.
+                    int numCellsInRadius = GenRadial.NumCellsInRadius(missRadius);
+                    int radialIndex = Rand.Range(0, numCellsInRadius);
+                    if (radialIndex > 0)
                     {
                         if (DebugViewSettings.drawShooting)
                         {
                             MoteMaker.ThrowText(caster.DrawPos, caster.Map, "ToForRad");
                         }
-                        IntVec3 c = currentTarget.Cell + GenRadial.RadialPattern[num3];
+                        IntVec3 missCell = currentTarget.Cell + GenRadial.RadialPattern[radialIndex];
                         if (currentTarget.HasThing)
                         {
                             // The intended target is excluded from interception so a miss aimed
                             // near it cannot still hit it along the way.
-                            projectile2.ThingToNeverIntercept = currentTarget.Thing;
+                            spawnedProjectile.ThingToNeverIntercept = currentTarget.Thing;
                         }
-                        if (!projectile2.def.projectile.flyOverhead)
+                        if (!spawnedProjectile.def.projectile.flyOverhead)
                         {
-                            projectile2.InterceptWalls = true;
+                            spawnedProjectile.InterceptWalls = true;
                         }
-                        projectile2.Launch(manningPawn, drawPos, c, equipment, currentTarget.Thing);
+                        spawnedProjectile.Launch(launcher, drawPos, missCell, equipment, currentTarget.Thing);
                         return true;
                     }
                 }
@@ -634,13 +634,13 @@ namespace SlayerWeaponBase
                 resultingLine.ChangeDestToMissWild();
                 if (currentTarget.HasThing)
                 {
-                    projectile2.ThingToNeverIntercept = currentTarget.Thing;
+                    spawnedProjectile.ThingToNeverIntercept = currentTarget.Thing;
                 }
-                if (!projectile2.def.projectile.flyOverhead)
+                if (!spawnedProjectile.def.projectile.flyOverhead)
                 {
-                    projectile2.InterceptWalls = true;
+                    spawnedProjectile.InterceptWalls = true;
                 }
-                projectile2.Launch(manningPawn, drawPos, resultingLine.Dest, equipment, currentTarget.Thing);
+                spawnedProjectile.Launch(launcher, drawPos, resultingLine.Dest, equipment, currentTarget.Thing);
                 return true;
             }
             if (Rand.Value > shotReport.ChanceToNotHitCover)
@@ -654,11 +654,11 @@ namespace SlayerWeaponBase
                 if (currentTarget.Thing != null && currentTarget.Thing.def.category == ThingCategory.Pawn)
                 {
                     Thing randomCoverToMissInto = shotReport.GetRandomCoverToMissInto();
-                    if (!projectile2.def.projectile.flyOverhead)
+                    if (!spawnedProjectile.def.projectile.flyOverhead)
                     {
-                        projectile2.InterceptWalls = true;
+                        spawnedProjectile.InterceptWalls = true;
                     }
-                    projectile2.Launch(manningPawn, drawPos, randomCoverToMissInto, equipment, currentTarget.Thing);
+                    spawnedProjectile.Launch(launcher, drawPos, randomCoverToMissInto, equipment, currentTarget.Thing);
                     return true;
                 }
             }
@@ -666,21 +666,21 @@ namespace SlayerWeaponBase
             {
                 MoteMaker.ThrowText(caster.DrawPos, caster.Map, "ToHit");
             }
-            if (!projectile2.def.projectile.flyOverhead)
+            if (!spawnedProjectile.def.projectile.flyOverhead)
             {
                 // Aimed shots pass walls unless the target is a cell or a thing that fills its
                 // cell fully, so shots at a wall can strike it.
-                projectile2.InterceptWalls = (!currentTarget.HasThing || currentTarget.Thing.def.Fillage == FillCategory.Full);
+                spawnedProjectile.InterceptWalls = (!currentTarget.HasThing || currentTarget.Thing.def.Fillage == FillCategory.Full);
             }
             // Thing targets are launched at the target itself so the projectile follows it; cell
             // targets use the shoot line's destination.
             if (currentTarget.Thing != null)
             {
-                projectile2.Launch(manningPawn, drawPos, currentTarget, equipment, currentTarget.Thing);
+                spawnedProjectile.Launch(launcher, drawPos, currentTarget, equipment, currentTarget.Thing);
             }
             else
             {
-                projectile2.Launch(manningPawn, drawPos, resultingLine.Dest, equipment, currentTarget.Thing);
+                spawnedProjectile.Launch(launcher, drawPos, resultingLine.Dest, equipment, currentTarget.Thing);
             }
             return true;
         }
