@@ -29,7 +29,7 @@ namespace SlayerWeaponBase
         }
 
         static readonly System.Type[] m_SetCurMeleeVerbParamTypes = new System.Type[] { typeof(Verb) };
-        static readonly MethodInfo m_Method = AccessTools.Method(typeof(Pawn_MeleeVerbs), "SetCurMeleeVerb", m_SetCurMeleeVerbParamTypes);
+        static readonly MethodInfo m_SetCurMeleeVerbMethod = AccessTools.Method(typeof(Pawn_MeleeVerbs), "SetCurMeleeVerb", m_SetCurMeleeVerbParamTypes);
 
         /// <summary>
         /// Reused one-slot argument arrays for the reflective SetCurMeleeVerb call; m_Null keeps
@@ -63,12 +63,12 @@ namespace SlayerWeaponBase
                 // The fixed key means this logs once in total, not once per pawn.
                 Log.ErrorOnce(string.Format("{0} has no available melee attack", pawn), 1664289);
                 // With nothing usable, the current melee verb is set to null.
-                m_Method.Invoke(__instance, m_Null);
+                m_SetCurMeleeVerbMethod.Invoke(__instance, m_Null);
             }
             else
             {
                 m_Verb[0] = available.RandomElementByWeight(ve => ve.SelectionWeight).verb;
-                m_Method.Invoke(__instance, m_Verb);
+                m_SetCurMeleeVerbMethod.Invoke(__instance, m_Verb);
             }
             return false;
 

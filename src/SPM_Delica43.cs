@@ -31,14 +31,14 @@ namespace SlayerWeaponBase
             Pawn targetPawn = target.Thing as Pawn;
             if (targetPawn == null) return;
 
-            bool _flag = args == null || args.IsEmpty();
-            if (!_flag)
+            bool isMatch = args == null || args.IsEmpty();
+            if (!isMatch)
             {
                 foreach (string arg in args)
                 {
                     if (arg == targetPawn.def.defName)
                     {
-                        _flag = true;
+                        isMatch = true;
                         break;
                     }
                     // Without RaceProps the whole search stops, so later args are never tried, not
@@ -50,23 +50,23 @@ namespace SlayerWeaponBase
                     }
                     if(arg == RACE_HUMANLIKE && targetPawn.RaceProps.Humanlike)
                     {
-                        _flag = true;
+                        isMatch = true;
                         break;
                     }
                     if (arg == RACE_ANIMAL && targetPawn.RaceProps.Animal)
                     {
-                        _flag = true;
+                        isMatch = true;
                         break;
                     }
                     if (arg == RACE_MECHANOID && targetPawn.RaceProps.IsMechanoid)
                     {
-                        _flag = true;
+                        isMatch = true;
                         break;
                     }
                     // Insectoids are recognised by flesh type.
                     if (arg == RACE_INSECTOID && targetPawn.RaceProps.FleshType == FleshTypeDefOf.Insectoid)
                     {
-                        _flag = true;
+                        isMatch = true;
                         break;
                     }
 
@@ -74,7 +74,7 @@ namespace SlayerWeaponBase
             }
 
             // Capped at MaxLevel: 0.98 of 1.0 becomes 1.0, not 1.03.
-            if(_flag)
+            if(isMatch)
             {
 
                 // 空腹値アップ

@@ -49,7 +49,7 @@ namespace SlayerWeaponBase
             bool isNormal = false;
             List<TraitSet> traits = null;
             List<SecondarySkill> secondSkills = null;
-            Thing target; bool getHunt; float backupPower; bool goRaid; SoundDef soundDef; Pawn p;
+            Thing target; bool getHunt; float backupPower; bool isHit; SoundDef soundDef; Pawn p;
 
             // Trait sets, secondary skills, cooldown and slayer ratios are built once per verb
             // instance and cached; later def changes are not picked up until the verb is
@@ -171,10 +171,10 @@ namespace SlayerWeaponBase
             }
             Utility.AddDebug("ここまで大丈夫だよ！！＠４");
             target = thing;
-            float oneWorkTickNum = GetCooldownDefault();
+            float cooldown = GetCooldownDefault();
             // Number of 0.1 second slots in the default cooldown. Example: a 2.0 cooldown gives 20
             // slots.
-            int baseNum = (int)(oneWorkTickNum / 0.1f);
+            int baseNum = (int)(cooldown / 0.1f);
             if (!isNormal)
                 baseNum += m_AddAttackNum;
 
@@ -259,7 +259,7 @@ namespace SlayerWeaponBase
                 if (Rand.Value > GetDodgeChance(target))
                 {
                     BattleLogEntry_MeleeCombat battleLogEntry_MeleeCombat = base.CreateCombatLog(RulePackDefOf.Combat_Hit);
-                    goRaid = true;
+                    isHit = true;
                     ApplyMeleeDamageToTarget(currentTarget).InsertIntoLog(battleLogEntry_MeleeCombat);
                     // Buildings use the building hit sound; every other hit target uses the pawn
                     // hit sound.
@@ -274,7 +274,7 @@ namespace SlayerWeaponBase
                 }
                 else
                 {
-                    goRaid = false;
+                    isHit = false;
 
                     soundDef = SoundMiss();
                     MoteMaker.ThrowText(target.DrawPos, target.Map, "TextMote_Dodge".Translate(), 1.9f);
@@ -283,7 +283,7 @@ namespace SlayerWeaponBase
             }
             else
             {
-                goRaid = false;
+                isHit = false;
 
                 soundDef = SoundMiss();
                 base.CreateCombatLog(RulePackDefOf.Combat_Miss);
@@ -320,7 +320,7 @@ namespace SlayerWeaponBase
             SpecialMoveController.DoSpecialMove(this, SpecialMoveLocationML.BEFORE_END, specialMoves);
 
             // Returns whether damage landed, so misses and dodges report a failed cast.
-            return goRaid;
+            return isHit;
         }
     }
 }
